@@ -56,8 +56,12 @@ namespace AppServer
         {
             string usu = Convert.ToString(pDataIN.ElementAtOrDefault(0)), clave = Convert.ToString(pDataIN.ElementAtOrDefault(1));
             pDataOUT = new object[] { usu };
-            pStError = usu == "" || clave == "" ? "Usuario o contraseña vacíos" : "";
-            if (pStError != "") return 1;
+            pStError = "";
+            if (usu == "" || clave == "")
+            {
+                pStError = "Usuario o contraseña vacíos";
+                return 1;
+            }
             usuario = usu;
             return 0;
         }
@@ -113,10 +117,13 @@ namespace AppServer
         {
             string sql = Convert.ToString(pDataIN.ElementAtOrDefault(0)).Trim();
             pDataOUT = new object[0];
-            pStError = "Sentencia no admitida: '" + sql + "'";
-            if (!sql.StartsWith("select * from ", StringComparison.OrdinalIgnoreCase)) return 1;
-            pDataOUT = Tabla(sql.Substring(14).Trim()).ToArray<object>();
             pStError = "";
+            if (!sql.StartsWith("select * from ", StringComparison.OrdinalIgnoreCase))
+            {
+                pStError = "Sentencia no admitida: '" + sql + "'";
+                return 1;
+            }
+            pDataOUT = Tabla(sql.Substring(14).Trim()).ToArray<object>();
             return 0;
         }
 
