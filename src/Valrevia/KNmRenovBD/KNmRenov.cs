@@ -71,15 +71,7 @@ namespace KNmRenovBD
             catch (System.TimeoutException tOut)
             {
                 InicializaServer();
-                _object = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (_object == null)
-                {
-                    return System.DBNull.Value;
-                }
-                else
-                {
-                    return _object;
-                }
+                throw new System.Runtime.InteropServices.COMException(tOut.GetType().FullName + Message);
             }
             catch (Exception ex)
             { throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + ex.Message); }
@@ -457,11 +449,7 @@ namespace KNmRenovBD
             catch (System.TimeoutException tOut)
             {
                 InicializaServer();
-                object[] a = (object[])pDataIN;
-                object[] c;
-                var b = com.EjecutarSQL(a, out c, out pStError);
-                pDataOUT = c;
-                return b;
+                throw new System.Runtime.InteropServices.COMException(tOut.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             { throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + ex.Message); }
