@@ -151,9 +151,8 @@ namespace KNmRenovBD.Tests
             Assert.Contains("El tiempo de inactividad", Assert.Throws<COMException>(() => Guardar(proveedor, "2;Luis")).Message);
             Assert.Equal(DBNull.Value, Guardar(proveedor, "2;Luis"));
             Reiniciar();
-            object filas = null;
-            Assert.Contains("El tiempo de inactividad", Assert.Throws<COMException>(() => Cliente.EjecutarSQL(new object[] { "select * from " + proveedor }, out filas, out _)).Message);
-            Assert.Equal(0, Cliente.EjecutarSQL(new object[] { "select * from " + proveedor }, out filas, out _));
+            Assert.Contains("El tiempo de inactividad", Assert.Throws<COMException>(() => Cliente.EjecutarSQL(new object[] { "select * from " + proveedor }, out _, out _)).Message);
+            Assert.Equal(0, Cliente.EjecutarSQL(new object[] { "select * from " + proveedor }, out object filas, out _));
             Assert.Equal(new object[] { "1;Ana", "2;Luis" }, (object[])filas);
             Reiniciar();
             var ex = Assert.Throws<COMException>(() => App.AS_GetProviderNames());
