@@ -6,7 +6,7 @@ namespace KNmRenovBD
     [ComVisible(true), Guid("1B7B7212-CE3D-495E-A6C6-C97082A1E2FC")]
     public interface IKNmRenov
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string puerto);
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 
