@@ -127,8 +127,7 @@ namespace KNmRenovBD
 
             try
             {
-                object _object = com.AS_DataRequest(ProviderName, o);
-                return _object;
+                return com.AS_DataRequest(ProviderName, o);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -137,9 +136,7 @@ namespace KNmRenovBD
             catch (System.ServiceModel.CommunicationException comExc)
             {
                 InicializaServer();
-                object _object = com.AS_DataRequest(ProviderName, o);
-
-                return _object;
+                return com.AS_DataRequest(ProviderName, o);
             }
             catch (System.TimeoutException tOut)
             {
@@ -153,9 +150,7 @@ namespace KNmRenovBD
         {
             try
             {
-                object _object = com.AS_GetProviderNames();
-
-                return _object;
+                return com.AS_GetProviderNames();
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -164,9 +159,7 @@ namespace KNmRenovBD
             catch (System.ServiceModel.CommunicationException comExc)
             {
                 InicializaServer();
-                object _object = com.AS_GetProviderNames();
-
-                return _object;
+                return com.AS_GetProviderNames();
             }
             catch (System.TimeoutException tOut)
             {
@@ -250,11 +243,9 @@ namespace KNmRenovBD
             {
                 g_data_in = p_data_in;
 
-                object[] p_obj = (object[])p_data_in;
-
                 object[] pD;
 
-                int er = com.ProgramLogin(p_obj , out pD, out p_txtError);
+                int er = com.ProgramLogin((object[])p_data_in, out pD, out p_txtError);
                 p_data_out = pD;
                 return er;
             }
@@ -377,8 +368,7 @@ namespace KNmRenovBD
         { 
             try
             {
-                object[] a = (object[])pDataIN;
-                return com.GenerarRMT(a);
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -400,11 +390,6 @@ namespace KNmRenovBD
         {
             try
             {
-
-                object[] a;
-
-                a = (object[])pDataIN;
-
                 com.AsignaEmpresa((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
@@ -427,9 +412,8 @@ namespace KNmRenovBD
         {
             try
             {
-                object[] a = (object[])pDataIN;
                 object[] c;
-                var b = com.EjecutarSQL(a, out c, out pStError); 
+                var b = com.EjecutarSQL((object[])pDataIN, out c, out pStError); 
                 pDataOUT = c;
                 return b;
             }
@@ -440,9 +424,8 @@ namespace KNmRenovBD
             catch (System.ServiceModel.CommunicationException comExc)
             {
                 InicializaServer();
-                object[] a = (object[])pDataIN;
                 object[] c;
-                var b = com.EjecutarSQL(a, out c, out pStError);
+                var b = com.EjecutarSQL((object[])pDataIN, out c, out pStError);
                 pDataOUT = c;
                 return b;
             }
