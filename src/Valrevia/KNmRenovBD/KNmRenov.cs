@@ -448,7 +448,7 @@ namespace KNmRenovBD
                 }
                 else
                 {
-                    ((ICommunicationObject)((IClientChannel)com)).Close();
+                    ((IClientChannel)com).Close();
                 }
             }
         }
